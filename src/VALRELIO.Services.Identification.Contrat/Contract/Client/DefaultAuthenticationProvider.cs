@@ -15,6 +15,7 @@ using VALRELIO.Runtime.Common.Logging;
 
 using VALRELIO.Services.Identification.Authentication;
 using VALRELIO.Services.Identification.User;
+using VALRELIO.Services.Identification.Context;
 using VALRELIO.Services.Identification.IdException;
 using VALRELIO.Services.Identification;
 using System.Net.Security;

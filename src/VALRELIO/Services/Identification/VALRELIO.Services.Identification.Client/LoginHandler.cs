@@ -7,7 +7,7 @@ using VALRELIO.Runtime.Common.Configuration.File;
 using VALRELIO.Runtime.Config;
 using VALRELIO.Runtime.Config.Runtime;
 using VALRELIO.Runtime.Common.Logging;
-using VALRELIO.Runtime.Common.Utility;
+using VALRELIO.Services.Identification.Context;
 using VALRELIO.Services.Identification.User;
 
 namespace VALRELIO.Services.Identification.Client

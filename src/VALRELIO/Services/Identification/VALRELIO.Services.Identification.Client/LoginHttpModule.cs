@@ -2,6 +2,7 @@ using System;
 using System.Web;
 using System.Web.Security;
 using VALRELIO.Runtime.Common.Logging;
+using VALRELIO.Services.Identification.Context;
 
 namespace VALRELIO.Services.Identification.Client
 {

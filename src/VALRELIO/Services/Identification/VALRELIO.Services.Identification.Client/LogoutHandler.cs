@@ -1,5 +1,6 @@
 using System;
 using VALRELIO.Runtime.Common.Logging;
+using VALRELIO.Services.Identification.Context;
 using System.Web;
 using System.Web.Security;
 using System.Web.SessionState;

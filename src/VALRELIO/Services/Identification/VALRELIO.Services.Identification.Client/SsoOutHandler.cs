@@ -5,7 +5,6 @@ using System.Web.SessionState;
 using VALRELIO.Services.Identification.User;
 using VALRELIO.Services.Identification.Server.Manager;
 using VALRELIO.Runtime.Common.Logging;
-using VALRELIO.Runtime.Common.Utility;
 
 namespace VALRELIO.Services.Identification.Client
 {
