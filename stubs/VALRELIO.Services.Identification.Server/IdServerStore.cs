@@ -12,7 +12,7 @@ namespace VALRELIO.Services.Identification.Server
     /// </summary>
     internal static class IdServerStore
     {
-        internal const int TokenTimeoutMinutes = 30;
+        internal const int TokenTimeoutMinutes = 120;
 
         internal static readonly object SyncRoot = new object();
         private static readonly Dictionary<string, UserToken> _tickets = new Dictionary<string, UserToken>();

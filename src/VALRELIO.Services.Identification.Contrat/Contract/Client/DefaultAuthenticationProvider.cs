@@ -150,9 +150,9 @@ namespace VALRELIO.Services.Identification.Client
 
                 var toUrl = Configuration.IdentificationServerLoginUrl;
                 if (toUrl.IndexOf("?") >= 0)
-                    toUrl = $"{toUrl}&{"service"}={service}";
+                    toUrl = $"{toUrl}&{"service"}={HttpUtility.UrlEncode(service)}";
                 else
-                    toUrl = $"{toUrl}?{"service"}={service}";
+                    toUrl = $"{toUrl}?{"service"}={HttpUtility.UrlEncode(service)}";
                 if (!string.IsNullOrEmpty(queryString))
                     toUrl = $"{toUrl}&{queryString}";
 
@@ -299,15 +299,17 @@ namespace VALRELIO.Services.Identification.Client
             try
             {
                 ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(RemoteCertificateValidationCallback);
-                var sr = new StreamReader(new WebClient().OpenRead(requestUrl));
-                result = sr.ReadToEnd();
+                using (var sr = new StreamReader(new WebClient().OpenRead(requestUrl)))
+                {
+                    result = sr.ReadToEnd();
+                }
             }
             catch (Exception ex)
             {
                 throw new IdClientException("000001$CHECK_TICKET_FAILURE", ex, requestUrl);
             }
 
-            if (result.Substring(0, 4) == "yes\n")
+            if (result.StartsWith("yes\n"))
             {
                 string userCode = result.Substring(4, result.Length - 5);
                 return new UserToken { UserCode = userCode, ServerType = "CAS 1.0" };
@@ -471,7 +473,7 @@ namespace VALRELIO.Services.Identification.Client
 
                         if (redirectToIdServer)
                         {
-                            resultUrl = resultUrl + "&service=" + targetAppUrl;
+                            resultUrl = resultUrl + "&service=" + HttpUtility.UrlEncode(targetAppUrl);
                         }
 
                         ssoUrlOrFailMessage = resultUrl;
@@ -505,7 +507,7 @@ namespace VALRELIO.Services.Identification.Client
                 return false;
             }
             Uri absolute;
-            if (Uri.TryCreate(value, UriKind.Absolute, out absolute))
+            if (!value.StartsWith("/") && Uri.TryCreate(value, UriKind.Absolute, out absolute))
             {
                 return (absolute.Scheme == Uri.UriSchemeHttp || absolute.Scheme == Uri.UriSchemeHttps)
                     && string.Equals(absolute.Host, request.Url.Host, StringComparison.OrdinalIgnoreCase);

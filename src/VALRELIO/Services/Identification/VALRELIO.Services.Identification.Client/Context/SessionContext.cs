@@ -1,6 +1,8 @@
 using System;
 using System.Web;
+using System.Web.Caching;
 using System.Web.Security;
+using System.Web.SessionState;
 using VALRELIO.Services.Identification.User;
 
 namespace VALRELIO.Services.Identification.Context
@@ -14,14 +16,24 @@ namespace VALRELIO.Services.Identification.Context
         private const string SESSION_KEY = "VALRELIO_Identification_SessionContext";
 
         /// <summary>
-        /// 当前会话上下文，无会话或未登录时为 null
+        /// 当前会话上下文，无会话或未登录时为 null；
+        /// 会话尚未取得时（如 AuthenticateRequest 中）按会话 Cookie 取服务器缓存中的副本
         /// </summary>
         public static SessionContext Current
         {
             get
             {
-                var session = HttpContext.Current == null ? null : HttpContext.Current.Session;
-                return session == null ? null : session[SESSION_KEY] as SessionContext;
+                HttpContext http = HttpContext.Current;
+                if (http == null)
+                {
+                    return null;
+                }
+                if (http.Session != null)
+                {
+                    return http.Session[SESSION_KEY] as SessionContext;
+                }
+                HttpCookie cookie = http.Request.Cookies["ASP.NET_SessionId"];
+                return cookie == null ? null : HttpRuntime.Cache[SESSION_KEY + cookie.Value] as SessionContext;
             }
         }
 
@@ -63,11 +75,13 @@ namespace VALRELIO.Services.Identification.Context
         public DateTime LastTokenShakeHandsTime { get; set; }
 
         /// <summary>
-        /// 重新保存到会话中，进程外会话也保存最新状态
+        /// 重新保存到会话中，进程外会话也保存最新状态；服务器缓存的副本随会话超时
         /// </summary>
         public void Refresh()
         {
-            HttpContext.Current.Session[SESSION_KEY] = this;
+            HttpSessionState session = HttpContext.Current.Session;
+            session[SESSION_KEY] = this;
+            HttpRuntime.Cache.Insert(SESSION_KEY + session.SessionID, this, null, Cache.NoAbsoluteExpiration, TimeSpan.FromMinutes(session.Timeout));
         }
 
         /// <summary>
@@ -76,6 +90,7 @@ namespace VALRELIO.Services.Identification.Context
         public void SignOut()
         {
             HttpContext.Current.Session.Remove(SESSION_KEY);
+            HttpRuntime.Cache.Remove(SESSION_KEY + HttpContext.Current.Session.SessionID);
             if (FormsAuthentication.IsEnabled)
             {
                 FormsAuthentication.SignOut();
