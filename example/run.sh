@@ -5,7 +5,7 @@ set -e
 EXAMPLE="$(cd "$(dirname "$0")" && pwd)"
 SITE="$(cd "${SITE:-$EXAMPLE}" && pwd)"
 PORT="${PORT:-8080}"
-PROJECT="$EXAMPLE/../src/VALRELIO/Services/Identification/VALRELIO.Services.Identification.Client"
+PROJECT="$EXAMPLE/../stubs/VALRELIO.Services.TrustLogin"
 dotnet build "$PROJECT" -nologo -v q
 mkdir -p "$SITE/bin"
 cp "$PROJECT"/bin/Debug/net48/*.dll "$SITE/bin/"

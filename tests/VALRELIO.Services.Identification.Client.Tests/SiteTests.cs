@@ -161,5 +161,19 @@ namespace VALRELIO.Services.Identification.Client.Tests
             Assert.StartsWith(LOGIN, Location(Get(client, "/", "1")));
             Assert.Equal("{\"result\":\"1\"}", Body(Get(client, "/Services/Identification/refreshSession.ashx?ajax=1")));
         }
+
+        [Fact]
+        public void TrustLoginSignsInWithATempCredential()
+        {
+            var first = _sites.InProc.NewClient();
+            _sites.InProc.SignIn(first, "lisi");
+            string credential = Regex.Match(Body(Get(first, "/")), "<span id=\"tempCredential\">(\\w+)</span>").Groups[1].Value;
+
+            var second = _sites.InProc.NewClient();
+            Get(second, LOGIN + "?TrustLogin=1&tempCredential=unknown");
+            Assert.StartsWith(LOGIN, Location(Get(second, "/")));
+            Assert.Equal("/", Location(Get(second, LOGIN + "?TrustLogin=1&tempCredential=" + credential)));
+            Assert.Contains("<span id=\"userCode\">lisi</span>", Body(Get(second, "/")));
+        }
     }
 }
