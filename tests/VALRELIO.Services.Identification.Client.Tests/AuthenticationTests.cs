@@ -21,17 +21,19 @@ namespace VALRELIO.Services.Identification.Client.Tests
                 while (listener.IsListening)
                 {
                     HttpListenerContext context = listener.GetContext();
-                    byte[] answer = Encoding.UTF8.GetBytes(context.Request.QueryString["ticket"] == "good" ? "yes\nalice\n" : "no\n");
+                    string ticket = context.Request.QueryString["ticket"];
+                    byte[] answer = Encoding.UTF8.GetBytes(ticket == "ST-a+b" ? "yes\nalice\n" : ticket == "ST-empty" ? "" : "no\n");
                     context.Response.OutputStream.Write(answer, 0, answer.Length);
                     context.Response.Close();
                 }
             });
             try
             {
-                var token = Authentication.Instance.GetAuthenticationToken("good", "http://127.0.0.1/app");
+                var token = Authentication.Instance.GetAuthenticationToken("ST-a+b", "http://127.0.0.1/app");
                 Assert.Equal("alice", token.UserCode);
                 Assert.Equal("CAS 1.0", token.ServerType);
                 Assert.Null(Authentication.Instance.GetAuthenticationToken("bad", "http://127.0.0.1/app"));
+                Assert.Null(Authentication.Instance.GetAuthenticationToken("ST-empty", "http://127.0.0.1/app"));
             }
             finally
             {

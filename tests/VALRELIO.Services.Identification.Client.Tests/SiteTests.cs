@@ -15,6 +15,7 @@ namespace VALRELIO.Services.Identification.Client.Tests
     public class SiteTests
     {
         private const string LOGIN = "/Services/Identification/login.ashx";
+        private const string FOREIGN = "?ReturnUrl=http%3a%2f%2fevil.example%2fx";
         private readonly SiteFixture _sites;
 
         public SiteTests(SiteFixture sites)
@@ -41,6 +42,7 @@ namespace VALRELIO.Services.Identification.Client.Tests
             // 已登录：直接到 ReturnUrl 或默认地址
             Assert.Equal("/Other.aspx", Location(Get(client, LOGIN + "?ReturnUrl=/Other.aspx")));
             Assert.Equal("/", Location(Get(client, LOGIN)));
+            Assert.Equal("/", Location(Get(client, LOGIN + FOREIGN)));
         }
 
         [Fact]
@@ -87,7 +89,7 @@ namespace VALRELIO.Services.Identification.Client.Tests
             try
             {
                 File.WriteAllText(bizConfig, original.Replace("\"debug\" value=\"false\"", "\"debug\" value=\"true\""));
-                Assert.Equal("/", Location(Get(client, LOGIN)));
+                Assert.Equal("/", Location(Get(client, LOGIN + FOREIGN)));
             }
             finally
             {
@@ -108,6 +110,7 @@ namespace VALRELIO.Services.Identification.Client.Tests
             Assert.Equal("/?logout=1", Location(Get(client, "/Services/Identification/logout.ashx")));
             Assert.StartsWith(LOGIN, Location(Get(client, "/")));
             Assert.Equal("/bye.html", Location(Get(client, "/Services/Identification/logout.ashx?ReturnUrl=/bye.html")));
+            Assert.Equal("/?logout=1", Location(Get(client, "/Services/Identification/logout.ashx" + FOREIGN)));
         }
 
         [Fact]

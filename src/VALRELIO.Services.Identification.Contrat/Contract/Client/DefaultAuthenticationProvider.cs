@@ -225,8 +225,11 @@ namespace VALRELIO.Services.Identification.Client
             {
                 ServicePointManager.ServerCertificateValidationCallback =
                     new RemoteCertificateValidationCallback(RemoteCertificateValidationCallback);
-                var sr = new StreamReader(new WebClient().OpenRead(requestUrl));
-                var result = sr.ReadToEnd();
+                string result;
+                using (var sr = new StreamReader(new WebClient().OpenRead(requestUrl)))
+                {
+                    result = sr.ReadToEnd();
+                }
                 if (result == null)
                 {
                     log.WriteTraceLog(LogLevel.Debug, m => m("身份认证客户端 DefaultAuthenticationProvider.Shakehands: url={0},result is null", requestUrl));
@@ -278,9 +281,9 @@ namespace VALRELIO.Services.Identification.Client
 
             requestUrl += string.Format("{0}={1}&{2}={3}", 
                 "ticket", 
-                ticket, 
+                Uri.EscapeDataString(ticket), 
                 "service", 
-                service);
+                Uri.EscapeDataString(service));
             if (!requestUrl.ToLower().StartsWith("http://") && !requestUrl.ToLower().StartsWith("https://"))
             {
                 if (!requestUrl.StartsWith("/"))
@@ -314,7 +317,7 @@ namespace VALRELIO.Services.Identification.Client
                 string userCode = result.Substring(4, result.Length - 5);
                 return new UserToken { UserCode = userCode, ServerType = "CAS 1.0" };
             }
-            else if (result.Substring(0, 3) == "no\n")
+            else if (result.StartsWith("no\n"))
             {
                 return null;
             }
@@ -498,7 +501,7 @@ namespace VALRELIO.Services.Identification.Client
             return sslPolicyErrors == SslPolicyErrors.None;
         }
 
-        private static bool IsLocalRedirectUrl(string url, HttpRequest request)
+        internal static bool IsLocalRedirectUrl(string url, HttpRequest request)
         {
             var value = (url ?? string.Empty).Trim();
             if (value.Length == 0 || value.StartsWith("//") || value.StartsWith("\\") || value.StartsWith("/\\")
@@ -575,8 +578,11 @@ namespace VALRELIO.Services.Identification.Client
             {
                 ServicePointManager.ServerCertificateValidationCallback =
                     new RemoteCertificateValidationCallback(RemoteCertificateValidationCallback);
-                var sr = new StreamReader(new WebClient().OpenRead(requestUrl));
-                var resultString = sr.ReadToEnd();
+                string resultString;
+                using (var sr = new StreamReader(new WebClient().OpenRead(requestUrl)))
+                {
+                    resultString = sr.ReadToEnd();
+                }
                 log.WriteTraceLog(LogLevel.Debug, m => m("身份认证客户端 DefaultAuthenticationProvider.GetTempCredentialByToken: url={0},result received", requestUrl));
 
                 var doc = new XmlDocument();
@@ -664,8 +670,11 @@ namespace VALRELIO.Services.Identification.Client
             {
                 ServicePointManager.ServerCertificateValidationCallback =
                     new RemoteCertificateValidationCallback(RemoteCertificateValidationCallback);
-                var sr = new StreamReader(new WebClient().OpenRead(requestUrl));
-                var resultString = sr.ReadToEnd();
+                string resultString;
+                using (var sr = new StreamReader(new WebClient().OpenRead(requestUrl)))
+                {
+                    resultString = sr.ReadToEnd();
+                }
                 log.WriteTraceLog(LogLevel.Debug, m => m("身份认证客户端 DefaultAuthenticationProvider.GetTokenByTempCredential: url={0},result={1}", requestUrl, resultString));
 
                 var doc = new XmlDocument();

@@ -82,7 +82,7 @@ namespace VALRELIO.Services.Identification.Client
 
                     log.WriteTraceLog(LogLevel.Status, string.Format("debug mode user login success use biz.config: UserID={0},UserCode={1},UserName={2}, returnUrl:{3}", user.UserID, user.UserCode, user.UserName, returnUrl));
 
-                    if (!string.IsNullOrEmpty(returnUrl))
+                    if (!string.IsNullOrEmpty(returnUrl) && DefaultAuthenticationProvider.IsLocalRedirectUrl(returnUrl, context.Request))
                     {
                         context.Response.Redirect(returnUrl);
                     }
@@ -113,7 +113,7 @@ namespace VALRELIO.Services.Identification.Client
             string returnUrl = context.Request["ReturnUrl"];
             if (SessionContext.Current != null)
             {
-                if (!string.IsNullOrEmpty(returnUrl))
+                if (!string.IsNullOrEmpty(returnUrl) && DefaultAuthenticationProvider.IsLocalRedirectUrl(returnUrl, context.Request))
                 {
                     context.Response.Redirect(returnUrl);
                     return;

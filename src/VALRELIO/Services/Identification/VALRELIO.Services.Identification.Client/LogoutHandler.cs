@@ -60,7 +60,7 @@ namespace VALRELIO.Services.Identification.Client
                 return;
             }
 
-            if (!string.IsNullOrEmpty(returnUrl))
+            if (!string.IsNullOrEmpty(returnUrl) && DefaultAuthenticationProvider.IsLocalRedirectUrl(returnUrl, context.Request))
             {
                 context.Response.Redirect(returnUrl);
                 return;
