@@ -150,9 +150,9 @@ namespace VALRELIO.Services.Identification.Client
 
                 var toUrl = Configuration.IdentificationServerLoginUrl;
                 if (toUrl.IndexOf("?") >= 0)
-                    toUrl = $"{toUrl}&{"service"}={HttpUtility.UrlEncode(service)}";
+                    toUrl = $"{toUrl}&service={HttpUtility.UrlEncode(service)}";
                 else
-                    toUrl = $"{toUrl}?{"service"}={HttpUtility.UrlEncode(service)}";
+                    toUrl = $"{toUrl}?service={HttpUtility.UrlEncode(service)}";
                 if (!string.IsNullOrEmpty(queryString))
                     toUrl = $"{toUrl}&{queryString}";
 
@@ -202,8 +202,8 @@ namespace VALRELIO.Services.Identification.Client
             string args = string.Format("cmd={0}&lang={1}&encAlgo={2}&token={3}&timeout={4}",
                 "4",
                 "2052",
-                "1",
-                TokenEncryptor.Encrypt(token.TokenID, "1"),
+                TokenEncryptor.ENC_ALGO_RSA3DES,
+                TokenEncryptor.Encrypt(token.TokenID, TokenEncryptor.ENC_ALGO_RSA3DES),
                 timeOutInterval * 2);
 
             string requestUrl = Configuration.HttpRequestUrl;
@@ -279,10 +279,8 @@ namespace VALRELIO.Services.Identification.Client
                 requestUrl += "&";
             }
 
-            requestUrl += string.Format("{0}={1}&{2}={3}", 
-                "ticket", 
-                Uri.EscapeDataString(ticket), 
-                "service", 
+            requestUrl += string.Format("ticket={0}&service={1}",
+                Uri.EscapeDataString(ticket),
                 Uri.EscapeDataString(service));
             if (!requestUrl.ToLower().StartsWith("http://") && !requestUrl.ToLower().StartsWith("https://"))
             {
@@ -412,15 +410,15 @@ namespace VALRELIO.Services.Identification.Client
                 {
                     if (ssoProvider == "TokenSSO")
                     {
-                        var validateUrl = System.Configuration.ConfigurationManager.AppSettings["VALRELIO.Services.Identification.Server.HttpRequestUrl"];
+                        var httpRequestUrl = System.Configuration.ConfigurationManager.AppSettings["VALRELIO.Services.Identification.Server.HttpRequestUrl"];
 
-                        bool inProc = string.IsNullOrEmpty(validateUrl);
+                        bool inProc = string.IsNullOrEmpty(httpRequestUrl);
 
                         var ssoParameters = string.Empty;
                         if (inProc)
                         {
-                            var x = new Server.Provider.SSO.InternalTokenSSOProvider();
-                            ssoParameters = x.TokenToSSOUrlParameters(SessionContext.Current.UserToken.TokenID);
+                            var tokenSSOProvider = new Server.Provider.SSO.InternalTokenSSOProvider();
+                            ssoParameters = tokenSSOProvider.TokenToSSOUrlParameters(SessionContext.Current.UserToken.TokenID);
                             
                         }
                         else
@@ -428,8 +426,8 @@ namespace VALRELIO.Services.Identification.Client
                             var args = string.Format("cmd={0}&lang={1}&encAlgo={2}&token={3}&ssoProvider=TokenSSO",
                                             "3",
                                             "2052",
-                                            "1",
-                                            TokenEncryptor.Encrypt(SessionContext.Current.UserToken.TokenID, "1"));
+                                            TokenEncryptor.ENC_ALGO_RSA3DES,
+                                            TokenEncryptor.Encrypt(SessionContext.Current.UserToken.TokenID, TokenEncryptor.ENC_ALGO_RSA3DES));
 
 
                             var requestUrl = Configuration.HttpRequestUrl;
@@ -557,8 +555,8 @@ namespace VALRELIO.Services.Identification.Client
             string args = string.Format("cmd={0}&lang={1}&encAlgo={2}&token={3}",
                 "9",
                 "2052",
-                "1",
-                TokenEncryptor.Encrypt(token.TokenID, "1"));
+                TokenEncryptor.ENC_ALGO_RSA3DES,
+                TokenEncryptor.Encrypt(token.TokenID, TokenEncryptor.ENC_ALGO_RSA3DES));
 
             string requestUrl = Configuration.HttpRequestUrl;
             if (string.IsNullOrEmpty(requestUrl))
@@ -644,12 +642,11 @@ namespace VALRELIO.Services.Identification.Client
             }
 
             //http call
-            string args = string.Format("cmd={0}&lang={1}&encAlgo={2}&{3}={4}",
+            string args = string.Format("cmd={0}&lang={1}&encAlgo={2}&tempCredential={3}",
                 "10",
                 "2052",
-                "1",
-                "tempCredential",
-                TokenEncryptor.Encrypt(tempCredential, "1")
+                TokenEncryptor.ENC_ALGO_RSA3DES,
+                TokenEncryptor.Encrypt(tempCredential, TokenEncryptor.ENC_ALGO_RSA3DES)
                 );
 
             string requestUrl = Configuration.HttpRequestUrl;
