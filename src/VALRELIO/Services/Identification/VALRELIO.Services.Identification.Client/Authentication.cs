@@ -91,7 +91,7 @@ namespace VALRELIO.Services.Identification.Client
 
         public string GetCurrentUserTempCredential()
         {
-            SessionContext context = VALRELIO.Services.Identification.Context.SessionContext.Current;
+            SessionContext context = SessionContext.Current;
             if (context != null)
             {
                 return GetTempCredentialByToken(new ContextUserToken(context.UserToken));

@@ -19,9 +19,9 @@ namespace VALRELIO.Services.Identification.Client
 
         private void refreshSessionContext(SessionContext context)
         {
-            int _refreshInterval = int.Parse(Configuration.RefreshSessionInterval);
-            int _handInterval = int.Parse(Configuration.TokenShakeHandsInterval);
-            if (_refreshInterval >= _handInterval || context.LastTokenShakeHandsTime.AddSeconds(_handInterval - _refreshInterval) <= DateTime.Now)
+            int refreshInterval = int.Parse(Configuration.RefreshSessionInterval);
+            int shakeHandsInterval = int.Parse(Configuration.TokenShakeHandsInterval);
+            if (refreshInterval >= shakeHandsInterval || context.LastTokenShakeHandsTime.AddSeconds(shakeHandsInterval - refreshInterval) <= DateTime.Now)
             {
                 context.LastTokenShakeHandsTime = DateTime.Now;
                 Authentication.Instance.Shakehands(new ContextUserToken(context.UserToken));
@@ -68,8 +68,7 @@ namespace VALRELIO.Services.Identification.Client
             }
             else if (session != null)
             {
-                string _refreshInterval = Configuration.RefreshSessionInterval;
-                context.Response.AppendHeader("refresh", _refreshInterval);
+                context.Response.AppendHeader("refresh", Configuration.RefreshSessionInterval);
                 refreshSessionContext(session);
             }
         }

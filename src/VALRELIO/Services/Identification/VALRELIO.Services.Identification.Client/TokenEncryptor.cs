@@ -34,8 +34,7 @@ namespace VALRELIO.Services.Identification.Client
         {
             if (algo == ENC_ALGO_RSA3DES)
             {
-                string str2 = str.Replace(" ", "+");
-                return RSA.RSAEncryptLongString2(str2, IDSERVER_WEB_PUBLIC_KEY_XML, 1);
+                return RSA.RSAEncryptLongString2(str.Replace(" ", "+"), IDSERVER_WEB_PUBLIC_KEY_XML, 1);
             }
             if (algo == ENC_ALGO_JS)
             {
