@@ -9,7 +9,7 @@ using static VALRELIO.Services.Identification.Client.Tests.Site;
 namespace VALRELIO.Services.Identification.Client.Tests
 {
     /// <summary>
-    /// 经运行中的示例站点的各项工作（jobs 1, 2, 4-8）
+    /// 经运行中的示例站点的各项工作
     /// </summary>
     [Collection("site")]
     public class SiteTests

@@ -5,7 +5,7 @@ using Xunit;
 namespace VALRELIO.Services.Identification.Client.Tests
 {
     /// <summary>
-    /// 令牌加密（job 9）
+    /// 令牌加密
     /// </summary>
     public class TokenEncryptorTests
     {
